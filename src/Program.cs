@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -24,6 +25,8 @@ namespace CalmeVo
         public MainWindow()
         {
             InitializeComponent();
+            ServerVersionUrl = ConfigurationManager.AppSettings["ServerVersionUrl"] ?? ServerVersionUrl;
+            ServerDownloadUrl = ConfigurationManager.AppSettings["ServerDownloadUrl"] ?? ServerDownloadUrl;
             CurrentDir = AppDomain.CurrentDomain.BaseDirectory;
             LauncherExe = Path.Combine(CurrentDir, "CalmeVoLauncher.exe");
             LocalVersionFile = Path.Combine(CurrentDir, "version.txt");
