@@ -95,7 +95,9 @@ namespace CalmeVo
                     if (entry.Name.Equals("CalmeVo.exe", StringComparison.OrdinalIgnoreCase))
                         continue;
 
-                    string destPath = Path.Combine(CurrentDir, entry.FullName);
+                    string destPath = Path.GetFullPath(Path.Combine(CurrentDir, entry.FullName));
+                    if (!destPath.StartsWith(CurrentDir, StringComparison.OrdinalIgnoreCase))
+                        throw new IOException("Недопустимый путь в архиве: " + entry.FullName);
                     if (!entry.FullName.EndsWith("/"))
                     {
                         string dir = Path.GetDirectoryName(destPath);
